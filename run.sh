@@ -1,0 +1,26 @@
+#!/usr/bin/env bash
+# Builds everything (the native stand-in included), then:
+#   ./run.sh test      runs the tests (the default)
+#   ./run.sh example   runs the library's example, passing on any further arguments
+set -euo pipefail
+cd "$(dirname "$0")"
+
+mkdir -p stubs/native/bin
+gcc -shared -fPIC -O2 -Wl,-soname,libUser32.so -o stubs/native/bin/libUser32.so stubs/native/User32.c -ldl
+dotnet build caltatra.sln -c Release -nologo -v quiet
+
+export LD_PRELOAD="$PWD/stubs/native/bin/libUser32.so"
+export MONO_IOMAP=all
+
+case "${1:-test}" in
+  test)
+    dotnet test tests/caltatra.Tests/caltatra.Tests.csproj -c Release --no-build -nologo
+    ;;
+  example)
+    mono 002_caltatraEnvironment/example/bin/Release/net48/caltatra.Environment.Example.exe "${@:2}"
+    ;;
+  *)
+    echo "usage: ./run.sh [test|example]" >&2
+    exit 2
+    ;;
+esac
