@@ -2,6 +2,7 @@
 # Builds everything (the native stand-in included), then:
 #   ./run.sh test      runs the tests (the default)
 #   ./run.sh example   runs the library's example, passing on any further arguments
+#   ./run.sh start     starts the program (under xvfb-run when there is no display)
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -19,8 +20,12 @@ case "${1:-test}" in
   example)
     mono 002_caltatraEnvironment/example/bin/Release/net48/caltatra.Environment.Example.exe "${@:2}"
     ;;
+  start)
+    program=001_caltatra/src/caltatra/DemoSoft_iID_Stick/bin/Release/net48/DemoSoft_iID_Stick.exe
+    if [ -n "${DISPLAY:-}" ]; then mono "$program"; else xvfb-run -a mono "$program"; fi
+    ;;
   *)
-    echo "usage: ./run.sh [test|example]" >&2
+    echo "usage: ./run.sh [test|example|start]" >&2
     exit 2
     ;;
 esac

@@ -984,7 +984,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 }
                 portBusy.Reset();
                 if (this.asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs((object)(sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
             }
             catch { }
 
@@ -1129,7 +1129,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 portBusy.Reset();
 
                 if (asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs((object)(sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.LaunchStarting, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
             }
             catch { }
 
@@ -1277,7 +1277,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 portBusy.Reset();
 
                 if (asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs((object)(sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.LaunchPerforming, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
             }
             catch { }
 
@@ -1438,7 +1438,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 portBusy.Reset();
 
                 if (asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs((object)(sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.SegmentAnalyzing, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
             }
             catch { }
 
@@ -1693,13 +1693,13 @@ namespace caltatra.DemoSoft_iID_Stick
 
                             if ((fsSTAT == (byte)ErrorCodes.ERROR_NONE) && (data != null))
                             {
-                                if (DataReceived != null)
+                                if (AccessSegment != null)
                                     this.AccessSegment(this, new DataReceivedEventArgs(data.ToArray()));
                                 else
                                     continue;
                                 break;
                             }
-                            else if (DataReceived != null)
+                            else if (AccessSegment != null)
                             {
                                 this.AccessSegment(this, new DataReceivedEventArgs(null));
                                 break;
