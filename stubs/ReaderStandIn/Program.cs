@@ -273,12 +273,12 @@ namespace ReaderStandIn
         /// <summary>
         /// CRC-16 with the reflected polynomial 0x8408 and preset 0xFFFF, from the low bit.
         /// </summary>
-        static int Crc(IList<byte> bytes, int count)
+        static int Crc(List<byte> bytes)
         {
             int crc = 0xFFFF;
-            for (int i = 0; i < count; i++)
+            foreach (byte value in bytes)
             {
-                crc ^= bytes[i];
+                crc ^= value;
                 for (int bit = 0; bit < 8; bit++)
                     crc = (crc & 1) != 0 ? (crc >> 1) ^ 0x8408 : crc >> 1;
             }
@@ -291,7 +291,7 @@ namespace ReaderStandIn
         /// </summary>
         static void AddCrc(List<byte> frame, bool wrapper)
         {
-            int crc = Crc(frame, frame.Count);
+            int crc = Crc(frame);
             frame.Add((byte)(wrapper ? crc : crc >> 8));
             frame.Add((byte)(wrapper ? crc >> 8 : crc));
         }
