@@ -4,7 +4,8 @@
 // It answers APPL_STATE, SEARCH_TXP, SELECT_TXP, SEARCH_SEGMENT, READ, WRITE and GET_IDB from the
 // tag table that the file holds (its format is described at the top of tags.txt), in the form the
 // request came in: bare inner frames (port type 0) or wrapped frames (port types 1 and 2). A
-// request whose CRC is wrong gets no answer. Each request and reply is printed in hex.
+// request whose CRC is wrong, or whose command the file names as silent, gets no answer. Each
+// request and reply is printed in hex.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,6 +38,7 @@ namespace ReaderStandIn
         const byte StatusWrongApplicationState = 0x04;
 
         static List<Tag> tags = new List<Tag>();
+        static List<byte> silentCommands = new List<byte>();
         static int readerId = 0;
         static byte applicationState = 0;
         static Tag selectedTag = null;
@@ -101,7 +103,8 @@ namespace ReaderStandIn
         }
 
         /// <summary>
-        /// The reply to one request frame, or null when a CRC is wrong or the command unknown.
+        /// The reply to one request frame, or null when a CRC is wrong or the command is unknown or
+        /// silent.
         /// </summary>
         static byte[] Answer(byte[] frame, bool wrapped)
         {
@@ -139,6 +142,8 @@ namespace ReaderStandIn
         /// </summary>
         static byte[] Command(byte[] inner)
         {
+            if (silentCommands.Contains(inner[1]))
+                return null;
             switch (inner[1])
             {
                 case 0x00: // APPL_STATE
@@ -245,6 +250,9 @@ namespace ReaderStandIn
                     case "segment":
                         tags[tags.Count - 1].Segments.Add(new Segment { Number = byte.Parse(words[1]), Type = HexByte(words[2]),
                             FunctionLevel = byte.Parse(words[3]), Data = words.Length > 4 ? Bytes(words[4]) : new byte[0] });
+                        break;
+                    case "silent":
+                        silentCommands.Add(HexByte(words[1]));
                         break;
                     default:
                         throw new FormatException("Unknown line in the tag file: " + line);
