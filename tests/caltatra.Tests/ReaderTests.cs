@@ -204,6 +204,38 @@ namespace caltatra.Tests
         }
 
         [Fact]
+        public void ATagWithoutSegmentsListsNone()
+        {
+            Open("tag 0 04A1B2C3 0\n");
+            Assert.True(Start(Jobs.SegmentAnalyzing));
+            Assert.Equal("Segments", Expect("Segments"));
+            Expect("Ended SegmentAnalyzing");
+        }
+
+        [Fact]
+        public void AnUnansweredSegmentSearchListsNoSegment()
+        {
+            Open(PlainTag + "silent 03\n");
+            Assert.True(Start(Jobs.SegmentAnalyzing));
+            Assert.Equal("Segments", Expect("Segments"));
+            StopAndWait("SegmentAnalyzing");
+        }
+
+        [Fact]
+        public void AnUnansweredSelectSearchesNoSegment()
+        {
+            Open(PlainTag + "silent 02\n");
+            Assert.True(Start(Jobs.SegmentAnalyzing));
+            // The select's own report, then the job's.
+            Expect("State 3F");
+            Expect("State 3F");
+            StopAndWait("SegmentAnalyzing");
+            Assert.DoesNotContain(seen, line => line.StartsWith("Segments"));
+            lock (pair.Output)
+                Assert.DoesNotContain(pair.Output, line => line.StartsWith("-> 06 03 "));
+        }
+
+        [Fact]
         public void ReadsBytesOfASegment()
         {
             Open(PlainTag);
@@ -245,6 +277,17 @@ namespace caltatra.Tests
             Assert.True(Start(Jobs.LaunchPerforming));
             Expect("LaunchPerformed 82");
             Expect("Ended LaunchPerforming");
+        }
+
+        [Fact]
+        public void AccessReachesAWindowThatListensToNothingElse()
+        {
+            pair = new ReaderPair(PlainTag);
+            reader = new SM4200Interface(0);
+            reader.AccessSegment += delegate(object s, SM4200Interface.DataReceivedEventArgs e) { events.Add("Accessed " + Hex(e)); };
+            Assert.True(reader.Connect(pair.ProgramPort));
+            Assert.True(Start(Jobs.AccessSegment));
+            Assert.Equal("Accessed 01 02 03 04 05 06 07 08 ", Expect("Accessed"));
         }
 
         [Fact]

@@ -889,7 +889,7 @@ namespace caltatra.DemoSoft_iID_Stick
             }
             catch
             {
-                return true;
+                return false;
             }
         }
 
@@ -1420,11 +1420,15 @@ namespace caltatra.DemoSoft_iID_Stick
                                 if (fsSTAT != 0x01)
                                     if (fsSTAT != (byte)ErrorCodes.ERROR_NONE)
                                     {
-                                        retValue.Clear();
+                                        retValue = new List<SegmentData>();
                                         break;
                                     }
                             }
 
+                            // A tag without segments answers the first search with 0x01 and is
+                            // reported with an empty list.
+                            if (retValue == null)
+                                retValue = new List<SegmentData>();
                             if (SegmentsRead != null)
                                 this.SegmentsRead(this, new SegmentsReadEventArgs(retValue));
 
@@ -1973,14 +1977,14 @@ namespace caltatra.DemoSoft_iID_Stick
             if ((response.RAWData.GetLength(0) < 8) || (response.RAWData.GetLength(0) > 26))
             {
                 if (StateChanged != null)
-                    this.StateChanged(this, new StateChangedEventArgs((int)ErrorCodes.ERROR_NONE));
+                    this.StateChanged(this, new StateChangedEventArgs((int)ErrorCodes.LORREVEX_ERROR_COMMUNICATION_ERROR));
                 return -1;
             }
 
             if (response.RAWData[2] != (byte)ErrorCodes.ERROR_NONE)
             {
                 if (StateChanged != null)
-                    this.StateChanged(this, new StateChangedEventArgs(response.RAWData[1]));
+                    this.StateChanged(this, new StateChangedEventArgs(response.RAWData[2]));
                 return -1;
             }
 
@@ -2012,12 +2016,13 @@ namespace caltatra.DemoSoft_iID_Stick
 
         /// <summary>
         /// The parameter goes in the subcommand slot, making a 5-byte inner frame. True only means
-        /// a well-formed reply arrived; callers must check _STAT (byte 2). _APPL_STATE receives
-        /// byte 3.
+        /// a well-formed reply arrived; callers must check _STAT (byte 2, or the communication error
+        /// code when no such reply came). _APPL_STATE receives byte 3.
         /// </summary>
         public bool LEGIC_APPL_STATE(byte _param, ref byte _STAT, ref byte _APPL_STATE)
         {
             DataPacket request = new DataPacket((byte)CommandCodes.APPL_STATE, _param, null, true, this.PortType);
+            _STAT = (byte)ErrorCodes.LORREVEX_ERROR_COMMUNICATION_ERROR;
 
             if (Send(request) == false)
             {
@@ -2342,6 +2347,8 @@ namespace caltatra.DemoSoft_iID_Stick
         {
             byte[] data = new byte[] { _rfstd, _TXPNr, _Mode, _Speed };
             DataPacket request = new DataPacket((byte)CommandCodes.SELECT_TXP, data, true, this.PortType);
+            // Stays unless a reply's status replaces it, so a failed exchange never reads as success.
+            _STAT = (byte)ErrorCodes.LORREVEX_ERROR_COMMUNICATION_ERROR;
 
             if (Send(request) == false)
             {
@@ -2413,6 +2420,8 @@ namespace caltatra.DemoSoft_iID_Stick
                 data.Add(0x00);
 
             DataPacket request = new DataPacket((byte)CommandCodes.SEARCH_SEGMENT, data.ToArray(), true, this.PortType);
+            // Stays unless a reply's status replaces it, so a failed exchange never reads as success.
+            _STAT = (byte)ErrorCodes.LORREVEX_ERROR_COMMUNICATION_ERROR;
 
             if (Send(request) == false)
             {
