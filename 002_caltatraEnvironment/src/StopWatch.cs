@@ -63,25 +63,21 @@ namespace caltatra.Environment
                 lock (watchInfos)
                 {
                     watchInfos.Add(new WatchInfo(tmp));
+                    return (watchInfos.Count - 1);
                 }
             }
             else
             {
-                if (watchInfos.Count == 0)
+                lock (watchInfos)
                 {
-                    lock (watchInfos)
-                    {
+                    if (watchInfos.Count == 0)
                         watchInfos.Add(new WatchInfo(tmp));
-                    }
-                }
-                else
-                    lock (watchInfos)
-                    {
+                    else
                         watchInfos[0] = new WatchInfo(tmp);
-                    }
+                }
             }
 
-            return (watchInfos.Count - 1);
+            return 0;
         }
 
         public static void Reset()

@@ -135,7 +135,7 @@ namespace caltatra.Tests
             StopWatch.Reset();
             Assert.Equal(0, StopWatch.Start(false));
             Assert.Equal(1, StopWatch.Start(true));
-            Assert.Equal(1, StopWatch.Start(false));
+            Assert.Equal(0, StopWatch.Start(false));
         }
 
         [Fact]
@@ -161,18 +161,18 @@ namespace caltatra.Tests
         public void SavesAndLoadsBackInANewInstance()
         {
             SaveSettings settings = new SaveSettings();
-            settings.AddSettingsParameter(new string[] { "Port", "Type", "Beep" }, new object[] { "COM3", 1, true });
+            settings.AddSettingsParameter(new string[] { "Port", "Note", "Type", "Beep" }, new object[] { "COM3", "", 1, true });
             Assert.True(settings.SaveSettingsToXML("App"));
             Assert.True(File.Exists(Path.Combine(temp.Path, "CALTATRA", "App", "Settings.xml")));
 
             SaveSettings loaded = new SaveSettings();
             Assert.True(loaded.LoadSettingsFromXML("App"));
-            Assert.Equal(new[] { "Port", "Type", "Beep" }, loaded.GetSettingsParameterNames());
-            Assert.Equal("COM3", loaded.GetSettingsParameterValues()[0]);
+            Assert.Equal(new[] { "Port", "Note", "Type", "Beep" }, loaded.GetSettingsParameterNames());
+            Assert.Equal(new object[] { "COM3", "", "1", "True" }, loaded.GetSettingsParameterValues());
             Assert.Equal(1, loaded.GetSettingValueAsInteger("Type"));
-            Assert.Equal(1, loaded.GetSettingValueAsInteger(1));
+            Assert.Equal(1, loaded.GetSettingValueAsInteger(2));
             Assert.True(loaded.GetSettingsValueAsBool("Beep"));
-            Assert.True(loaded.GetSettingsValueAsBool(2));
+            Assert.True(loaded.GetSettingsValueAsBool(3));
         }
 
         [Fact]
@@ -191,11 +191,13 @@ namespace caltatra.Tests
         {
             SaveSettings settings = new SaveSettings();
             settings.AddSettingsParameterName("A");
-            settings.AddSettingsParameterName("B");
-            settings.AddSettingsParameterValue(1, "A");
+            settings.AddSettingsParameterNames(new string[] { "B", "C" });
             settings.AddSettingsParameterValue(3, "C");
+            settings.AddSettingsParameterValue(1, "A");
+            settings.AddSettingsParameterValue(4, "D");
             settings.AddSettingsParameterValue(2, "B");
-            Assert.Equal(new object[] { 1, 2 }, settings.GetSettingsParameterValues());
+            settings.AddSettingsParameterValue(5, "A");
+            Assert.Equal(new object[] { 5, 2, 3 }, settings.GetSettingsParameterValues());
         }
 
         [Fact]
@@ -247,7 +249,9 @@ namespace caltatra.Tests
             Assert.Equal("", error);
 
             Reader back = null;
-            Assert.True(lorrevexXMLSerializer.LoadFromXML(file, ref back, ref error));
+            // Another reader holds the file open and lets others only read it.
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(lorrevexXMLSerializer.LoadFromXML(file, ref back, ref error), error);
             Assert.Equal("/dev/ttyS0", back.Port);
             Assert.Equal(2, back.Type);
         }

@@ -42,8 +42,9 @@ namespace caltatra.Environment.XML
         }
 
         /// <summary>
-        /// The value goes in at the position of its name. If the name is not in the list, IndexOf
-        /// gives -1, Insert throws, and the catch drops the value without telling the caller.
+        /// The value goes in at the position of its name, replacing any value there; names before
+        /// it that have no value yet get null. If the name is not in the list, IndexOf gives -1,
+        /// the assignment throws, and the catch drops the value without telling the caller.
         /// </summary>
         public void AddSettingsParameterValue(object _ParamValue, string _ParamName)
         {
@@ -51,7 +52,10 @@ namespace caltatra.Environment.XML
                 this.ParamValues = new List<object>();
             try
             {
-                this.ParamValues.Insert(this.ParamNames.IndexOf(_ParamName), _ParamValue);
+                int index = this.ParamNames.IndexOf(_ParamName);
+                while (this.ParamValues.Count <= index)
+                    this.ParamValues.Add(null);
+                this.ParamValues[index] = _ParamValue;
             }
             catch { }
         }
@@ -141,7 +145,7 @@ namespace caltatra.Environment.XML
             if (!Directory.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\CALTATRA\\" + _ApplicationName))
                 return false;
 
-            XmlTextReader reader;
+            XmlTextReader reader = null;
             try
             {
                 reader = new XmlTextReader(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\CALTATRA\\" + _ApplicationName + "\\" + Constants.FILENAME);
@@ -152,24 +156,29 @@ namespace caltatra.Environment.XML
                 reader.MoveToContent();
                 while (reader.Read())
                 {
-                    // An element with no text adds a name but no value, so after such an element
-                    // the two lists differ in length.
+                    // Each element adds its name and an empty value, which its text replaces, so
+                    // an element with no text keeps the two lists in step.
                     if (reader.NodeType == XmlNodeType.Element)
+                    {
                         ParamNames.Add(reader.Name);
+                        ParamValues.Add("");
+                    }
                     if (reader.NodeType == XmlNodeType.Text)
-                        ParamValues.Add(reader.Value);
+                        ParamValues[ParamValues.Count - 1] = reader.Value;
                 }
                 reader.Close();
             }
             catch
             {
                 // On a read error, the lists keep whatever was read before the failure.
+                if (reader != null)
+                    reader.Close();
                 return false;
             }
 
             _ParamNames = ParamNames.ToArray();
             _ParamValues = ParamValues.ToArray();
-            // This is the count of names, which can differ from the count of values.
+            // This is the count of names, and of values.
             _numberOfReadData = ParamNames.Count;
 
             return true;

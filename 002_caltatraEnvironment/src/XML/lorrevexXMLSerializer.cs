@@ -74,8 +74,8 @@ namespace caltatra.Environment.XML
             {
                 serializer = new XmlSerializer(typeof(T));
                 // OpenOrCreate creates an empty file when none exists. Deserializing that file
-                // fails, so the call returns false.
-                fileStream = new FileStream(XMLFilePath, FileMode.OpenOrCreate);
+                // fails, so the call returns false. Read access is all a load needs.
+                fileStream = new FileStream(XMLFilePath, FileMode.OpenOrCreate, FileAccess.Read);
                 oTextReader = new XmlTextReader(fileStream);
                 // A null resolver stops the reader from fetching external DTDs or entities.
                 oTextReader.XmlResolver = null;
