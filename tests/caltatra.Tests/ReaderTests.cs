@@ -280,7 +280,7 @@ namespace caltatra.Tests
         }
 
         [Fact]
-        public void AccessReachesAWindowThatListensToNothingElse()
+        public void AccessReachesACallerThatListensToNothingElse()
         {
             pair = new ReaderPair(PlainTag);
             reader = new SM4200Interface(0);
