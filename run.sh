@@ -19,7 +19,7 @@ case "${1:-test}" in
     dotnet test tests/caltatra.Tests/caltatra.Tests.csproj -c Release --no-build -nologo
     ;;
   example)
-    mono 002_caltatraEnvironment/example/bin/Release/net48/caltatra.Environment.Example.exe "${@:2}"
+    mono src/caltatra/Environment/Example/bin/Release/net48/caltatra.Environment.Example.exe "${@:2}"
     ;;
   start)
     pair=$(mktemp -d)
@@ -30,7 +30,7 @@ case "${1:-test}" in
     mono stubs/ReaderStandIn/bin/Release/net48/ReaderStandIn.exe "$pair/reader" stubs/ReaderStandIn/tags.txt &
     standin_pid=$!
     echo "Reader stand-in: type this port into the window: $pair/program"
-    program=001_caltatra/src/caltatra/DemoSoft_iID_Stick/bin/Release/net48/DemoSoft_iID_Stick.exe
+    program=src/caltatra/DemoSoft_iID_Stick/bin/Release/net48/DemoSoft_iID_Stick.exe
     if [ -n "${DISPLAY:-}" ]; then mono "$program"; else xvfb-run -a mono "$program"; fi
     ;;
   *)
