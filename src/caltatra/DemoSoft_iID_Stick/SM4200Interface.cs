@@ -302,7 +302,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 // reply that echoes it.
                 if (_iPortType != (int)PortTypes.LegicDirect)
                     iPacket.Add(CreateCommandNumber());
-                iPacket.Add(Convert.ToByte(0x00));
+                iPacket.Add(0x00);
                 iPacket.Add(Convert.ToByte(_lLegicData.Length + 6));
                 iPacket.Add(0x70);
                 iPacket.Add(0xD0);
@@ -335,7 +335,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 else
                 {
                     rawData = new byte[3];   // length of packet
-                    rawData[0] = Convert.ToByte(0x04);
+                    rawData[0] = 0x04;
                 }
 
                 rawData[1] = _command;
@@ -456,7 +456,7 @@ namespace caltatra.DemoSoft_iID_Stick
             private static Int16 GetCRC16(List<byte> byteArray)
             {
                 Int32 Crc;
-                Crc = (int)Constants.CRC_PRESET; // preset the CRC algorithm
+                Crc = Constants.CRC_PRESET; // preset the CRC algorithm
 
                 for (int pntr = 0; pntr < byteArray.Count; pntr++)
                 {
@@ -532,7 +532,7 @@ namespace caltatra.DemoSoft_iID_Stick
             public static byte[] GetCRC(List<byte> byteArray)
             {
                 Int32 Crc;
-                Crc = (int)Constants.CRC_PRESET; // preset the CRC algorithm
+                Crc = Constants.CRC_PRESET; // preset the CRC algorithm
 
                 for (int pntr = 0; pntr < byteArray.Count; pntr++)
                 {
@@ -984,7 +984,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 }
                 portBusy.Reset();
                 if (this.asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.Scanning, new AsyncCompleteEventArgs(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null));
             }
             catch { }
 
@@ -1129,7 +1129,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 portBusy.Reset();
 
                 if (asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.LaunchStarting, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.LaunchStarting, new AsyncCompleteEventArgs(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null));
             }
             catch { }
 
@@ -1277,7 +1277,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 portBusy.Reset();
 
                 if (asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.LaunchPerforming, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.LaunchPerforming, new AsyncCompleteEventArgs(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null));
             }
             catch { }
 
@@ -1442,7 +1442,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 portBusy.Reset();
 
                 if (asyncCallback != null)
-                    this.asyncCallback(this, ThreadFunctions.SegmentAnalyzing, new AsyncCompleteEventArgs((object)(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null)));
+                    this.asyncCallback(this, ThreadFunctions.SegmentAnalyzing, new AsyncCompleteEventArgs(sCounterResult != null && sCounterResult.Length > 0 ? sCounterResult[sCounterResult.Length - 1] : null));
             }
             catch { }
 
@@ -1681,7 +1681,7 @@ namespace caltatra.DemoSoft_iID_Stick
                             fsSTAT = 0x01;
                             while (fsSTAT != (byte)ErrorCodes.ERROR_NONE && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                             {
-                                data = LEGIC_READ_SEGMENT(0x0000, Convert.ToByte(0x08), ref fsSTAT);
+                                data = LEGIC_READ_SEGMENT(0x0000, 0x08, ref fsSTAT);
 
                                 if (this.StateChanged != null)
                                     this.StateChanged(this, new StateChangedEventArgs(fsSTAT));
@@ -1925,7 +1925,7 @@ namespace caltatra.DemoSoft_iID_Stick
             finally
             {
                 LEGIC_APPL_STATE(0x01, ref APPL_STATE, ref STAT);
-                Thread.Sleep(250); ;
+                Thread.Sleep(250);
             }
 
             return _readerid;
