@@ -1375,7 +1375,7 @@ namespace caltatra.DemoSoft_iID_Stick
                         else
                         {
                             List<SegmentData> retValue = null;
-                            while (fsSTAT != 0x01 && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
+                            while (fsSTAT != (byte)ErrorCodes.ERROR_GENERAL && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                             {
                                 SegmentData data;
 
@@ -1417,7 +1417,7 @@ namespace caltatra.DemoSoft_iID_Stick
 
                                 // A status that is neither 0 nor 0x01 throws away the segments
                                 // found so far.
-                                if (fsSTAT != 0x01)
+                                if (fsSTAT != (byte)ErrorCodes.ERROR_GENERAL)
                                     if (fsSTAT != (byte)ErrorCodes.ERROR_NONE)
                                     {
                                         retValue = new List<SegmentData>();
@@ -1434,7 +1434,7 @@ namespace caltatra.DemoSoft_iID_Stick
 
                             // Only a listing that ran to status 0x01 ends the job. After an error
                             // the whole search-select sequence runs again.
-                            if (fsSTAT == 0x01)
+                            if (fsSTAT == (byte)ErrorCodes.ERROR_GENERAL)
                                 break;
                         }
                     }
@@ -1467,7 +1467,7 @@ namespace caltatra.DemoSoft_iID_Stick
                 {
                     // Presetting 0x01 makes each retry loop run at least once. Each loop retries
                     // without limit until status 0 or cancel.
-                    STAT = 0x01;
+                    STAT = (byte)ErrorCodes.ERROR_GENERAL;
                     while (STAT != (byte)ErrorCodes.ERROR_NONE && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                     {
                         LEGIC_SEARCH_SEGMENT(Convert.ToByte(RWInfo.SegmentNumber), 0x40, ref STAT, null);
@@ -1475,7 +1475,7 @@ namespace caltatra.DemoSoft_iID_Stick
                             this.StateChanged(this, new StateChangedEventArgs(STAT));
                     }
 
-                    STAT = 0x01;
+                    STAT = (byte)ErrorCodes.ERROR_GENERAL;
                     while (STAT != (byte)ErrorCodes.ERROR_NONE && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                     {
                         data = LEGIC_READ_SEGMENT(RWInfo.StartAddress, RWInfo.DataLength, ref STAT);
@@ -1514,7 +1514,7 @@ namespace caltatra.DemoSoft_iID_Stick
             {
                 while ((!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                 {
-                    STAT = 0x01;
+                    STAT = (byte)ErrorCodes.ERROR_GENERAL;
                     while (STAT != (byte)ErrorCodes.ERROR_NONE && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                     {
                         LEGIC_SEARCH_SEGMENT(Convert.ToByte(RWInfo.SegmentNumber), 0x40, ref STAT, null);
@@ -1522,7 +1522,7 @@ namespace caltatra.DemoSoft_iID_Stick
                             this.StateChanged(this, new StateChangedEventArgs(STAT));
                     }
 
-                    STAT = 0x01;
+                    STAT = (byte)ErrorCodes.ERROR_GENERAL;
                     while (STAT != (byte)ErrorCodes.ERROR_NONE && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                     {
                         // If RWInfo.Data is null, empty or over 200 bytes, the write is refused
@@ -1534,7 +1534,7 @@ namespace caltatra.DemoSoft_iID_Stick
 
                         // On 0x01 handlers get DataWritten with null Data. A second fail beep
                         // sounds when the outer loop ends below.
-                        if (STAT == 0x01)
+                        if (STAT == (byte)ErrorCodes.ERROR_GENERAL)
                         {
                             caltatra.Environment.BeepFunctions.FailBeep();
 
@@ -1549,7 +1549,7 @@ namespace caltatra.DemoSoft_iID_Stick
                         caltatra.Environment.BeepFunctions.SuccessBeep();
                         break;
                     }
-                    else if (STAT == 0x01)
+                    else if (STAT == (byte)ErrorCodes.ERROR_GENERAL)
                     {
                         caltatra.Environment.BeepFunctions.FailBeep();
                         break;
@@ -1653,7 +1653,7 @@ namespace caltatra.DemoSoft_iID_Stick
                         {
                             // search segment
                             SegmentData retValue = new SegmentData(null);
-                            while (fsSTAT != 0x01 && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
+                            while (fsSTAT != (byte)ErrorCodes.ERROR_GENERAL && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                             {
                                 retValue = LEGIC_SEARCH_SEGMENT(0x00, 0x40, ref fsSTAT, null);
 
@@ -1669,16 +1669,16 @@ namespace caltatra.DemoSoft_iID_Stick
 
                                 // Both branches leave the loop, so the segment search is sent only
                                 // once per pass.
-                                if (fsSTAT == 0x01 || fsSTAT == (byte)ErrorCodes.ERROR_NONE)
+                                if (fsSTAT == (byte)ErrorCodes.ERROR_GENERAL || fsSTAT == (byte)ErrorCodes.ERROR_NONE)
                                     break;
                                 else
                                     break;
                             }
 
-                            if (fsSTAT == 0x01)
+                            if (fsSTAT == (byte)ErrorCodes.ERROR_GENERAL)
                                 break;
 
-                            fsSTAT = 0x01;
+                            fsSTAT = (byte)ErrorCodes.ERROR_GENERAL;
                             while (fsSTAT != (byte)ErrorCodes.ERROR_NONE && (!this.cancelEvent.WaitOne(0, false)) && (_disposing == false))
                             {
                                 data = LEGIC_READ_SEGMENT(0x0000, 0x08, ref fsSTAT);
@@ -2268,7 +2268,7 @@ namespace caltatra.DemoSoft_iID_Stick
             if (_data == null || _data.Count == 0 || _data.Count > 200)
             {
                 if (StateChanged != null)
-                    this.StateChanged(this, new StateChangedEventArgs(0x4f));
+                    this.StateChanged(this, new StateChangedEventArgs((int)ErrorCodes.LORREVEX_ERROR_FUNCTION_NOT_SUPPORTED));
                 return false;
             }
 
