@@ -1383,14 +1383,14 @@ namespace caltatra.DemoSoft_iID_Stick
                                     data = LEGIC_SEARCH_SEGMENT(0x00, 0x40, ref fsSTAT, null);
                                 else
                                 {
-                                    byte segCount = 0xFF;
+                                    byte startSegment = 0xFF;
                                     // A last segment number of 255 makes 256, which Convert.ToByte
                                     // rejects, so the search repeats from 255. The duplicate check
                                     // below then keeps the list from growing.
-                                    try { segCount = Convert.ToByte(retValue[retValue.Count - 1].SegmentNumber + 1); }
-                                    catch (Exception) { segCount = 0xFF; }
+                                    try { startSegment = Convert.ToByte(retValue[retValue.Count - 1].SegmentNumber + 1); }
+                                    catch (Exception) { startSegment = 0xFF; }
 
-                                    data = LEGIC_SEARCH_SEGMENT(segCount, 0x40, ref fsSTAT, null);
+                                    data = LEGIC_SEARCH_SEGMENT(startSegment, 0x40, ref fsSTAT, null);
                                 }
                                 if (StateChanged != null)
                                     this.StateChanged(this, new StateChangedEventArgs(fsSTAT));
@@ -1402,14 +1402,14 @@ namespace caltatra.DemoSoft_iID_Stick
 
                                     // Skips a segment number already listed, so repeated replies
                                     // cannot add duplicates.
-                                    bool bfirst = false;
+                                    bool alreadyListed = false;
                                     for (int i = 0; i < retValue.Count; i++)
                                     {
                                         if (retValue[i].SegmentNumber == data.SegmentNumber)
-                                            bfirst = true;
+                                            alreadyListed = true;
                                     }
 
-                                    if (bfirst == false)
+                                    if (alreadyListed == false)
                                         retValue.Add(data);
 
                                     caltatra.Environment.BeepFunctions.SuccessBeep();
@@ -2565,20 +2565,20 @@ namespace caltatra.DemoSoft_iID_Stick
                 tempData.RemoveRange(0, 5);
                 tempData.RemoveRange(tempData.Count - 2, 2);             // remove crc
 
-                DataPacket Pretemp = new DataPacket(tempData.ToArray(), true, this.PortType);
+                DataPacket innerPacket = new DataPacket(tempData.ToArray(), true, this.PortType);
 
                 // rawBytesRead counts the inner frame only, so the minimum sizes in the command
                 // methods refer to inner frames. Every rejection path leaves it 0, which callers
                 // report as a communication error.
-                rawBytesRead = Pretemp.RAWData.Length;
-                return Pretemp;
+                rawBytesRead = innerPacket.RAWData.Length;
+                return innerPacket;
 
             }
 
-            DataPacket temp = new DataPacket(_rawData, true, this.PortType);
+            DataPacket packet = new DataPacket(_rawData, true, this.PortType);
 
-            rawBytesRead = temp.RAWData.Length;
-            return temp;
+            rawBytesRead = packet.RAWData.Length;
+            return packet;
         }
 
         /// <summary>
