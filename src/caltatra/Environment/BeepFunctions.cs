@@ -82,12 +82,8 @@ namespace caltatra.Environment
 
             public static void BUZZER_PlayBuzzer(int BUZZER_Tone)
             {
-                int pResult;
-
                 // The result is ignored, so a failed buzzer call is not reported.
-                pResult = Calib.SystemLibNet.Api.SysPlayBuzzer(BUZZER_Tone, 0, 0);
-
-                return;
+                Calib.SystemLibNet.Api.SysPlayBuzzer(BUZZER_Tone, 0, 0);
             }
         }
 

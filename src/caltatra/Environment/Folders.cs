@@ -14,7 +14,7 @@ namespace caltatra.Environment
         {
             // Throws when there is no entry assembly, for example when called from an unmanaged
             // host.
-            return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location.ToString());
+            return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
         }
 
         public static String GetPersonalDirectory()
@@ -41,7 +41,7 @@ namespace caltatra.Environment
         {
             // A relative path, e.g. "CALTATRA\MyApp\", meant to be appended to one of the settings
             // folders above.
-            return @"CALTATRA\" + Assembly.GetEntryAssembly().GetName().Name.ToString() + @"\";
+            return @"CALTATRA\" + Assembly.GetEntryAssembly().GetName().Name + @"\";
         }
 
         public static Boolean ExistFolder(String _foldername)
@@ -61,7 +61,7 @@ namespace caltatra.Environment
                 {
                     // Callers receive a plain Exception that carries the original message. The
                     // original exception type is not passed on.
-                    throw new Exception(e.Message.ToString());
+                    throw new Exception(e.Message);
                 }
             }
         }

@@ -54,15 +54,15 @@ namespace caltatra.Environment
             {
                 throw new Exception("StopWatch not supported!");
             }
-            long tmp = 0;
-            QueryPerformanceCounter(out tmp);
+            long currentTime = 0;
+            QueryPerformanceCounter(out currentTime);
             // With multiClock set, a new timer is appended. Otherwise slot 0 is restarted and the
             // other timers are kept.
             if (multiClock)
             {
                 lock (watchInfos)
                 {
-                    watchInfos.Add(new WatchInfo(tmp));
+                    watchInfos.Add(new WatchInfo(currentTime));
                     return (watchInfos.Count - 1);
                 }
             }
@@ -71,9 +71,9 @@ namespace caltatra.Environment
                 lock (watchInfos)
                 {
                     if (watchInfos.Count == 0)
-                        watchInfos.Add(new WatchInfo(tmp));
+                        watchInfos.Add(new WatchInfo(currentTime));
                     else
-                        watchInfos[0] = new WatchInfo(tmp);
+                        watchInfos[0] = new WatchInfo(currentTime);
                 }
             }
 
@@ -92,11 +92,11 @@ namespace caltatra.Environment
 
         public static void Stop(int Index)
         {
-            long tmp = 0;
-            QueryPerformanceCounter(out tmp);
+            long currentTime = 0;
+            QueryPerformanceCounter(out currentTime);
             lock (watchInfos)
             {
-                watchInfos[Index] = new WatchInfo(watchInfos[Index].startTime, tmp);
+                watchInfos[Index] = new WatchInfo(watchInfos[Index].startTime, currentTime);
             }
         }
 
@@ -111,12 +111,10 @@ namespace caltatra.Environment
         /// </summary>
         public static double Duration(int Index)
         {
-            double ret = 0.0;
             lock (watchInfos)
             {
-                ret = (double)(watchInfos[Index].stopTime - watchInfos[Index].startTime) / (double)freq;
+                return (double)(watchInfos[Index].stopTime - watchInfos[Index].startTime) / (double)freq;
             }
-            return ret;
         }
 
         /// <summary>
@@ -124,17 +122,12 @@ namespace caltatra.Environment
         /// </summary>
         public static double ActualDuration(int Index)
         {
-            double ret = 0.0;
-            long tmp;
-
             lock (watchInfos)
             {
-                tmp = 0;
-                QueryPerformanceCounter(out tmp);
-                ret = (double)(tmp - watchInfos[Index].startTime) / (double)freq;
-
+                long currentTime = 0;
+                QueryPerformanceCounter(out currentTime);
+                return (double)(currentTime - watchInfos[Index].startTime) / (double)freq;
             }
-            return ret;
         }
 
         public static double Duration()
