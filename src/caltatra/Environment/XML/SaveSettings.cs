@@ -112,12 +112,12 @@ namespace caltatra.Environment.XML
 
             try
             {
-                string Filename = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\CALTATRA\\" + _ApplicationName;
-                if (!Directory.Exists(Filename))
-                    Directory.CreateDirectory(Filename);
-                if (File.Exists(Filename + "\\" + Constants.FILENAME))
-                    File.Delete(Filename + "\\" + Constants.FILENAME);
-                doc.Save(Filename + "\\" + Constants.FILENAME);
+                string Foldername = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\CALTATRA\\" + _ApplicationName;
+                if (!Directory.Exists(Foldername))
+                    Directory.CreateDirectory(Foldername);
+                if (File.Exists(Foldername + "\\" + Constants.FILENAME))
+                    File.Delete(Foldername + "\\" + Constants.FILENAME);
+                doc.Save(Foldername + "\\" + Constants.FILENAME);
             }
             catch
             {
